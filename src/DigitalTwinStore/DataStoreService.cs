@@ -71,7 +71,7 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
     /// </summary>
     /// <remarks>If no item receiver is registered for the type <typeparamref name="T"/>, the operation completes
     /// without sending a notification. Any exceptions encountered during the operation will be logged via the logger, if
-    /// available.</remarks>
+    /// available, and rethrown to the caller.</remarks>
     /// <typeparam name="T">The type of the item to add. Must be a type supported by the database collection.</typeparam>
     /// <param name="item">The item to add to the collection. Cannot be <c>null</c>.</param>
     /// <returns>A task that represents the asynchronous add operation.</returns>
@@ -85,6 +85,7 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
         catch (Exception ex)
         {
             this.logger?.LogError(ex.Message);
+            throw;
         }
     }
 
@@ -171,8 +172,19 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
             }
 
             var collection = this.database.GetCollection<T>();
+            var previous = await collection.FindAllAsync();
             await collection.DeleteAllAsync();
-            await collection.InsertBulkAsync(items);
+            try
+            {
+                await collection.InsertBulkAsync(items);
+            }
+            catch
+            {
+                // Put the previous items back so that a failed insert loses no data
+                await collection.InsertBulkAsync(previous);
+                throw;
+            }
+
             var value = await this.database.GetCollection<T>().FindAllAsync();
             await this.NotifyCollectionHandler(value);
             return true;

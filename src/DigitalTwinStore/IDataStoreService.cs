@@ -37,7 +37,7 @@ public interface IDataStoreService : IDisposable
     /// </summary>
     /// <remarks>If no item receiver is registered for the type <typeparamref name="T"/>, the operation
     /// completes without sending a notification. Any exceptions encountered during the operation will be logged via the
-    /// logger, if available.</remarks>
+    /// logger, if available, and rethrown to the caller.</remarks>
     /// <typeparam name="T">The type of the item to add. Must be a reference type supported by the collection.</typeparam>
     /// <param name="item">The item to add to the collection. Cannot be <c>null</c>.</param>
     /// <returns>A task that represents the asynchronous add operation.</returns>

@@ -1,5 +1,6 @@
 namespace DigitalTwinStore.Tests;
 
+using LiteDB;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using NetTopologySuite.Geometries;
@@ -107,7 +108,7 @@ public sealed class DataStoreServiceTests : IDisposable
         var store = this.Store();
         await store.EnsureIndexAsync<Twin>(t => t.Name, unique: true);
         await store.AddAsync(T(1, "a"));
-        await store.AddAsync(T(2, "a"));
+        await Assert.ThrowsAsync<LiteException>(() => store.AddAsync(T(2, "a")));
 
         Assert.Equal([T(1, "a")], await Stored(store));
     }
@@ -148,16 +149,16 @@ public sealed class DataStoreServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task FailingDatabaseCalls_AreLogged_AndAnsweredNotThrown()
+    public async Task FailingDatabaseCalls_AreLogged_AndReported_AndKeepTheStoredItems()
     {
         var store = this.Store();
         await store.AddAsync(T(1, "a"));
-        await store.AddAsync(T(1, "b"));
+        await Assert.ThrowsAsync<LiteException>(() => store.AddAsync(T(1, "b")));
 
-        Assert.Equal([T(1, "a")], await Stored(store));
         Assert.Equal([T(1, "a")], this.recorder.Items);
         Assert.Equal(-1, await store.DeleteManyAsync<Twin>(t => t.Name.GetHashCode() == 0));
         Assert.False(await store.OverrideAllAsync([T(2, "b"), T(2, "c")]));
+        Assert.Equal([T(1, "a")], await Stored(store));
         Assert.Equal(3, this.log.Errors.Count);
     }
 
