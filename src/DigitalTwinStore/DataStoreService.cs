@@ -101,8 +101,8 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
         {
             var collection = this.database.GetCollection<T>();
             await collection.InsertBulkAsync(items);
-            var value = await collection.FindAllAsync();
-            await this.NotifyCollectionHandler(value);
+            var allItems = await collection.FindAllAsync();
+            await this.NotifyCollectionHandler(allItems);
         }
         catch (Exception ex)
         {
@@ -145,8 +145,8 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
                 await collection.UpsertAsync(item);
             }
 
-            var value = await collection.FindAllAsync();
-            await this.NotifyCollectionHandler(value);
+            var allItems = await collection.FindAllAsync();
+            await this.NotifyCollectionHandler(allItems);
         }
         catch (Exception ex)
         {
@@ -185,8 +185,8 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
                 throw;
             }
 
-            var value = await this.database.GetCollection<T>().FindAllAsync();
-            await this.NotifyCollectionHandler(value);
+            var allItems = await this.database.GetCollection<T>().FindAllAsync();
+            await this.NotifyCollectionHandler(allItems);
             return true;
         }
         catch (Exception ex)
@@ -213,8 +213,8 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
             }
 
             await this.database.GetCollection<T>().DeleteAsync(id);
-            var value = await this.database.GetCollection<T>().FindAllAsync();
-            await this.NotifyCollectionHandler(value);
+            var allItems = await this.database.GetCollection<T>().FindAllAsync();
+            await this.NotifyCollectionHandler(allItems);
             return true;
         }
         catch (Exception ex)
@@ -237,10 +237,9 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
     {
         try
         {
-            var value = await this.database.GetCollection<T>().FindAllAsync();
             var result = await this.database.GetCollection<T>().DeleteAllAsync();
-            var value2 = await this.database.GetCollection<T>().FindAllAsync();
-            await this.NotifyCollectionHandler(value2);
+            var remaining = await this.database.GetCollection<T>().FindAllAsync();
+            await this.NotifyCollectionHandler(remaining);
             return result;
         }
         catch (Exception ex)
@@ -265,10 +264,9 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
     {
         try
         {
-            var value = await this.database.GetCollection<T>().FindAsync(predicate, 0, int.MaxValue);
             var result = await this.database.GetCollection<T>().DeleteManyAsync(predicate);
-            var value2 = await this.database.GetCollection<T>().FindAllAsync();
-            await this.NotifyCollectionHandler(value2);
+            var remaining = await this.database.GetCollection<T>().FindAllAsync();
+            await this.NotifyCollectionHandler(remaining);
             return result;
         }
         catch (Exception ex)
@@ -313,7 +311,7 @@ internal class DataStoreService(IServiceProvider serviceProvider, ILogger<IDataS
         {
             try
             {
-                await receiver.ChangeReceived(item!);
+                await receiver.ChangeReceived(item);
             }
             catch (Exception ex)
             {

@@ -23,9 +23,6 @@ public class LiteCollectionAsync<T>(ILiteCollection<T> collection)
 
     public Task<T> FindByIdAsync(BsonValue id) => Task.Run(() => collection.FindById(id));
 
-    public Task<IEnumerable<T>> FindAsync(Expression<Func<T, bool>> predicate, int skip, int limit) =>
-        Task.Run(() => collection.Find(predicate, skip, limit).ToList().AsEnumerable());
-
     public Task<bool> DeleteAsync(BsonValue id) => Task.Run(() => collection.Delete(id));
 
     public Task<int> DeleteAllAsync() => Task.Run(() => collection.DeleteAll());
