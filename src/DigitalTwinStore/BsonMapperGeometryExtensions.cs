@@ -52,7 +52,7 @@ internal static class BsonMapperGeometryExtensions
         // MultiPoint
         mapper.RegisterType<MultiPoint>(
             serialize: g => new BsonValue(writer.Write(g)),
-            deserialize: b => reader.Read(b.AsString) as MultiPoint
+            deserialize: b => (MultiPoint)reader.Read(b.AsString)
         );
 
         // MultiLineString
