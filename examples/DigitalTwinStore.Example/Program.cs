@@ -51,9 +51,9 @@ public class PrintingHandler : ISingleItemChangedHandler<Sensor>, ICollectionCha
         return Task.CompletedTask;
     }
 
-    public Task ChangeReceived(IEnumerable<Sensor> item)
+    public Task ChangeReceived(IEnumerable<Sensor> items)
     {
-        Console.WriteLine($"Handler got collection: {string.Join(", ", item)}");
+        Console.WriteLine($"Handler got collection: {string.Join(", ", items)}");
         return Task.CompletedTask;
     }
 }

@@ -10,7 +10,7 @@ public interface ICollectionChangedHandler<T>
     /// <summary>
     /// Handles notification of a change in the specified collection by processing the provided items.
     /// </summary>
-    /// <param name="item">The collection of items that have changed. Cannot be null.</param>
+    /// <param name="items">The collection of items that have changed. Cannot be null.</param>
     /// <returns>A task that represents the asynchronous operation.</returns>
-    Task ChangeReceived(IEnumerable<T> item);
+    Task ChangeReceived(IEnumerable<T> items);
 }

@@ -46,9 +46,9 @@ public class Recorder : ISingleItemChangedHandler<Twin>, ICollectionChangedHandl
         return Task.CompletedTask;
     }
 
-    public Task ChangeReceived(IEnumerable<Twin> item)
+    public Task ChangeReceived(IEnumerable<Twin> items)
     {
-        this.Collections.Add(item.ToList());
+        this.Collections.Add(items.ToList());
         return Task.CompletedTask;
     }
 }
@@ -58,7 +58,7 @@ public class Thrower : ISingleItemChangedHandler<Twin>, ICollectionChangedHandle
 {
     public Task ChangeReceived(Twin item) => throw new InvalidOperationException("item");
 
-    public Task ChangeReceived(IEnumerable<Twin> item) => throw new InvalidOperationException("collection");
+    public Task ChangeReceived(IEnumerable<Twin> items) => throw new InvalidOperationException("collection");
 }
 
 /// <summary>Keeps the errors that are logged.</summary>
